@@ -1,0 +1,13 @@
+using Business.BusinessModel;
+using Microsoft.Practices.Prism.Events;
+using System.Collections.ObjectModel;
+
+namespace WPFControls.EventNames
+{
+    /// <summary>
+    /// Prism event carrying the collection of nodes to remove from the selection.
+    /// </summary>
+    public class RemoveSelectedNode : CompositePresentationEvent<ObservableCollection<NodeModel>>
+    {
+    }
+}
