@@ -1,4 +1,3 @@
-using AForge;
 using GraphicsLayoutHelper.NodeControl;
 using Microsoft.Practices.Prism.Events;
 using System;

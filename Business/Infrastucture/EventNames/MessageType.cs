@@ -1,0 +1,13 @@
+namespace Infrastucture.EventNames
+{
+    /// <summary>
+    /// 消息级别
+    /// </summary>
+    public enum MessageType
+    {
+        Error,
+        WARN,
+        INFO,
+        Dev
+    }
+}
