@@ -1,4 +1,5 @@
 using Infrastucture;
+using EventNames = Infrastucture.EventNames;
 
 namespace GraphicsLayoutHelper
 {

@@ -18,7 +18,7 @@ using Business.BusinessModel.Repository;
 using CCWin.SkinControl;
 using DAL;
 using GraphicsLayoutHelper.Formula;
-using GraphicsLayoutHelper.Notify;
+using static GraphicsLayoutHelper.Notify;
 using Infrastucture;
 using Infrastucture.EventNames;
 using Common;
@@ -105,7 +105,7 @@ namespace GraphicsLayoutHelper
                 MoveHelper = new NodeMoveHelpControl(this);
                 NodeMoveTipLable = new NodeMoveTipLable(this);
                 ImeMode = ImeMode.On;
-                EventAggregatorRepository.GetInstance().eventAggregator.GetEvent<Notifys.GlobalClickEvent>().Subscribe(EndEditState);
+                EventAggregatorRepository.GetInstance().eventAggregator.GetEvent<Notify.GlobalClickEvent>().Subscribe(EndEditState);
                 SendToBack();
                 AddSelectRegionCanvas();
                 InitCanvasEvent();
@@ -1570,7 +1570,7 @@ namespace GraphicsLayoutHelper
             if (type == MMNodeType.NOTE)
             {
                 // Note nodes are right-aligned.
-                model.Alignment = MMTextAlignment.RIGHT;
+                model.Alignment = MMTextAlignment.BaseRight;
             }
 
             UpdateNodesDirection(MapModel);

@@ -193,7 +193,7 @@ namespace GraphicsLayoutHelper
             }
             catch (Exception ex)
             {
-                var trackedMessage = new Infrastucture.EventNames.TrackedMessage(this.GetType().FullName, Infrastucture.EventNames.MessageType.error, ex);
+                var trackedMessage = new Infrastucture.EventNames.TrackedMessage(this.GetType().FullName, Infrastucture.EventNames.MessageType.Error, ex);
                 Infrastucture.EventAggregatorRepository.GetInstance().eventAggregator.GetEvent<Infrastucture.EventNames.SendMessageEvent>().Publish(trackedMessage);
             }
             return null;

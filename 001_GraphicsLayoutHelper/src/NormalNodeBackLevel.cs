@@ -1,3 +1,4 @@
+using Common;
 using System;
 using System.Collections.Generic;
 using System.Drawing;
@@ -138,7 +139,7 @@ namespace GraphicsLayoutHelper
             }
             catch (Exception ex)
             {
-                var trackedMessage = new Infrastucture.EventNames.TrackedMessage(this.GetType().FullName, Infrastucture.EventNames.MessageType.error, ex);
+                var trackedMessage = new Infrastucture.EventNames.TrackedMessage(this.GetType().FullName, Infrastucture.EventNames.MessageType.Error, ex);
                 Infrastucture.EventAggregatorRepository.GetInstance().eventAggregator.GetEvent<Infrastucture.EventNames.SendMessageEvent>().Publish(trackedMessage);
             }
         }
@@ -189,7 +190,7 @@ namespace GraphicsLayoutHelper
                 // A drop onto a root node does not reparent. Otherwise the node is removed from
                 // its old parent before being added to the new one. A folded target is unfolded so
                 // the moved node is visible.
-                if (this._currMoveTargetNode != null && this._currMoveTargetNode.Type != MMNodeType.RootNode)
+                if (this._currMoveTargetNode != null && this._currMoveTargetNode.Type != MMNodeType.ROOT)
                 {
                     TargetNode.ParentNode.RemoveChildNode(TargetNode.Id);
                     this._currMoveTargetNode.AddChildNode(TargetNode);
@@ -351,7 +352,7 @@ namespace GraphicsLayoutHelper
                     _currMoveTargetNode = TargetNode.SelectMoveTargetNode(targetMousePos);
                     if (_currMoveTargetNode != null)
                     {
-                        if (_currMoveTargetNode.Type != MMNodeType.RootNode)
+                        if (_currMoveTargetNode.Type != MMNodeType.ROOT)
                         {
                             TargetNode.ParentPage.ShowNodeMoveTipLable(this._currMoveTargetNode);
                         }
@@ -406,7 +407,7 @@ namespace GraphicsLayoutHelper
                     }
                     catch (Exception ex)
                     {
-                        var trackedMessage = new Infrastucture.EventNames.TrackedMessage(this.GetType().FullName, Infrastucture.EventNames.MessageType.error, ex);
+                        var trackedMessage = new Infrastucture.EventNames.TrackedMessage(this.GetType().FullName, Infrastucture.EventNames.MessageType.Error, ex);
                         Infrastucture.EventAggregatorRepository.GetInstance().eventAggregator.GetEvent<Infrastucture.EventNames.SendMessageEvent>().Publish(trackedMessage);
                     }
 
@@ -418,7 +419,7 @@ namespace GraphicsLayoutHelper
             }
             catch (Exception ex)
             {
-                var trackedMessage = new Infrastucture.EventNames.TrackedMessage(this.GetType().FullName, Infrastucture.EventNames.MessageType.error, ex);
+                var trackedMessage = new Infrastucture.EventNames.TrackedMessage(this.GetType().FullName, Infrastucture.EventNames.MessageType.Error, ex);
                 Infrastucture.EventAggregatorRepository.GetInstance().eventAggregator.GetEvent<Infrastucture.EventNames.SendMessageEvent>().Publish(trackedMessage);
             }
         }

@@ -48,7 +48,7 @@ namespace GraphicsLayoutHelper
 
         public class OpenRecordPageId:CompositePresentationEvent<bool> { }
 
-        public class ReflushUndoState:CompositePresentationEvent<Undo.MMUndoManager>{}
+        public class ReflushUndoState:CompositePresentationEvent<MMUndoManager>{}
 
         public class SetNarrowAndEnlargeBtnState : CompositePresentationEvent<float> { }
 
@@ -72,5 +72,8 @@ namespace GraphicsLayoutHelper
         public class ScreenShotNodeWithMapModel : CompositePresentationEvent<Business.BusinessModel.MapModel> { }
 
         public class ScreenShotToClipBoradSucceed : CompositePresentationEvent<bool> { }
+
+        // 应用内任意位置的点击
+        public class GlobalClickEvent : CompositePresentationEvent<GraphCanvas> { }
     }
 }

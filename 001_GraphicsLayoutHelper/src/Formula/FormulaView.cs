@@ -3,6 +3,7 @@ using Business.Enum;
 using Business.JsonData;
 using Business.Model;
 using Infrastucture;
+using EventNames = Infrastucture.EventNames;
 using Infrastucture.EventNames;
 using Microsoft.Practices.Prism.Events;
 using Microsoft.Win32;
@@ -736,7 +737,7 @@ namespace GraphicsLayoutHelper.Formula
             // Marks the page as not loaded, so the next ShowEditor reloads it instead of calling
             // initData.
             webViewLoaded = false;
-            TrackedMessage message = new TrackedMessage(info, EventNames.MessageType.ERROR, null);
+            TrackedMessage message = new TrackedMessage(info, EventNames.MessageType.Error, null);
             EventAggregatorRepository.GetInstance().eventAggregator.GetEvent<EventNames.SendMessageEvent>().Publish(message);
         }
         public void sendRichLog(string info)

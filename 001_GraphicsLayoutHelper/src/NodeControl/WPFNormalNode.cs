@@ -14,11 +14,10 @@ using Business.Enum;
 using Business.Model;
 using Common;
 using GraphicsLayoutHelper.Formula;
-using GraphicsLayoutHelper.NodeControl.NormalNode.WPF;
 using Infrastucture;
 using Infrastucture.EventNames;
 using Microsoft.Practices.Prism.Events;
-using Notify;
+using static GraphicsLayoutHelper.Notify;
 using LANVOTRA.Business.Enum;
 using Util = Common.Util;
 
@@ -407,14 +406,14 @@ namespace GraphicsLayoutHelper.NodeControl
             // Only the root produces main topics; every other type produces normal topics.
             switch (this.Type)
             {
-                case MMNodeType.Root:
-                    return MMNodeType.MainTopic;
-                case MMNodeType.MainTopic:
-                    return MMNodeType.NormalTopic;
-                case MMNodeType.NormalTopic:
-                    return MMNodeType.NormalTopic;
+                case MMNodeType.ROOT:
+                    return MMNodeType.ROOT_TO_NORMAL;
+                case MMNodeType.ROOT_TO_NORMAL:
+                    return MMNodeType.SMALL;
+                case MMNodeType.SMALL:
+                    return MMNodeType.SMALL;
                 default:
-                    return MMNodeType.NormalTopic;
+                    return MMNodeType.SMALL;
             }
         }
 
@@ -425,7 +424,7 @@ namespace GraphicsLayoutHelper.NodeControl
                 ChangeMyFoldState(false, false);
             }
             ParentPage.IsAddNewNode = true;
-            ParentPage.AddNewNodeControl(MMNodeType.Note, this);
+            ParentPage.AddNewNodeControl(MMNodeType.NOTE, this);
             CheckHasChilds();
             ParentPage.IsAddNewNode = false;
             ParentPage.HideAllNodeBorder();
@@ -490,7 +489,7 @@ namespace GraphicsLayoutHelper.NodeControl
             //获取当前节点 节点内容ui的纵坐标以及长度
             int y = GetContentY();
             int h = GetContentHeight();
-            if (ParentPage.LayoutType == PageLayoutType.vertical)
+            if (ParentPage.LayoutType == PageLayoutType.VERTICAL)
             {
                 int x = GetContentX();
                 int w = GetContentWidth();
@@ -501,7 +500,7 @@ namespace GraphicsLayoutHelper.NodeControl
                 // layout, they leave from its right edge at the content's mid-height.
                 retVal.Y = this.Bounds.Y + this.Bounds.Height;
             }
-            else if (ParentPage.LayoutType == PageLayoutType.horizontal)
+            else if (ParentPage.LayoutType == PageLayoutType.HORIZONTAL)
             {
                 retVal.X = this.Bounds.X + this.Bounds.Width;
                 retVal.Y = y + h / 2; ;
@@ -516,14 +515,14 @@ namespace GraphicsLayoutHelper.NodeControl
             int w = GetContentWidth();
             int y = GetContentY();
             int h = GetContentHeight();
-            if (ParentPage.LayoutType == PageLayoutType.vertical)
+            if (ParentPage.LayoutType == PageLayoutType.VERTICAL)
             {
                 // Incoming lines end at the top-centre of the content in vertical layout and at
                 // its left-middle in horizontal layout.
                 retVal.X = x + w / 2;
                 retVal.Y = y;
             }
-            else if (ParentPage.LayoutType == PageLayoutType.horizontal)
+            else if (ParentPage.LayoutType == PageLayoutType.HORIZONTAL)
             {
                 retVal.X = x;
                 retVal.Y = y + h / 2;
@@ -571,9 +570,9 @@ namespace GraphicsLayoutHelper.NodeControl
             // example, a measured 100.6 x 40 in a vertical layout becomes 102 x 59.
             int width = (int)_NodeSize.Width + 2;
             int height = (int)_NodeSize.Height + 3;
-            if (NodeModel.NodeType != MMNodeType.Root && NodeModel.GetChildsCount() != 0)
+            if (NodeModel.NodeType != MMNodeType.ROOT && NodeModel.GetChildsCount() != 0)
             {
-                if (ParentPage.MapModel.LayoutType == PageLayoutType.vertical)
+                if (ParentPage.MapModel.LayoutType == PageLayoutType.VERTICAL)
                     height = height + 16;
                 else
                     width = width + 16;
@@ -648,7 +647,7 @@ namespace GraphicsLayoutHelper.NodeControl
 
                 // A drop on a note never re-parents the node. A drop on a node for which
                 // IsPaternity(this) is true only falls through to the reorder branch below.
-                if (_currMoveTargetNode != null && _currMoveTargetNode.Type != MMNodeType.Note)
+                if (_currMoveTargetNode != null && _currMoveTargetNode.Type != MMNodeType.NOTE)
                 {
                     EventAggregatorRepository.GetInstance().eventAggregator.GetEvent<TrackMessageEvent>().Publish(EventType.Event_DragNode_BeChild_Successed);
                     if (!_currMoveTargetNode.IsPaternity(this))
@@ -844,7 +843,7 @@ namespace GraphicsLayoutHelper.NodeControl
                 _currMoveTargetNode = SelectMoveTargetNode(moveTargetPosition);
                 if (_currMoveTargetNode != null)
                 {
-                    if (_currMoveTargetNode.Type != MMNodeType.Note)
+                    if (_currMoveTargetNode.Type != MMNodeType.NOTE)
                     {
                         //显示移动操作提示标签
                         ParentPage.ShowNodeMoveTipLable(_currMoveTargetNode);
@@ -910,7 +909,7 @@ namespace GraphicsLayoutHelper.NodeControl
             string colorBorder, colorBack, colorText;
             // Notes use the label colours at any level. Levels 2 and deeper share the normal
             // colours.
-            if (Type == MMNodeType.Note)
+            if (Type == MMNodeType.NOTE)
             {
                 colorBorder = ColorUtil.ColorToHex(NodeModel.SkinModel.labelNodeBorderColor);
                 colorBack = ColorUtil.ColorToHex(NodeModel.SkinModel.labelNodeBackColor);
