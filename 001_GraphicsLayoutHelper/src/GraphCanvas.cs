@@ -1010,6 +1010,10 @@ namespace GraphicsLayoutHelper
                 nodeRepository.ValidateChildModel(rootNodeModel);
                 UpdateNodesDirection(mapModel);
                 LoadNodeCtrl(rootNodeModel, null);
+                // Nodes without a stored size are measured from their loaded content, so every
+                // node is loaded before the first layout.
+                LoadAllNodes2Canvas();
+                Loaded = true;
                 // UserPaint is switched off while controls are created and the first layout runs,
                 // then switched back on.
                 SetStyle(ControlStyles.UserPaint, false);
