@@ -54,13 +54,13 @@ namespace WPFControls.ViewModel
                     continue;
                 }
                 var textblock = new TextBlock();
-                textblock.SetBinding(TextBlock.FontFamilyProperty, new Binding(nodeModel.CurrentFontName));
+                textblock.SetBinding(TextBlock.FontFamilyProperty, new Binding("TextFont"));
                 textblock.VerticalAlignment = VerticalAlignment.Center;
                 textblock.HorizontalAlignment = HorizontalAlignment.Center;
                 textblock.SetBinding(TextBlock.ForegroundProperty, new Binding
                 {
                     //框架只能绑定属性
-                    Path = new PropertyPath(TextColor)
+                    Path = new PropertyPath("TextColor")
                 });
                 textblock.TextWrapping = TextWrapping.Wrap;
                 textblock.Text = list[i];
@@ -92,6 +92,15 @@ namespace WPFControls.ViewModel
                 textColor = value;
                 OnPropertyChanged("TextColor");
             }
+        }
+
+        /// <summary>
+        /// The node's current font, bound by the words. The bindings read TextFont and TextColor from
+        /// the DataContext, which the view that shows the words sets to this view model.
+        /// </summary>
+        public FontFamily TextFont
+        {
+            get { return ConvertToFontFamily(nodeModel.CurrentFontName); }
         }
 
         public SolidColorBrush BorderColor
