@@ -136,12 +136,11 @@ namespace WPFControls
         {
             CurrentNodeView.NodeModel = nodeModel;
             CurrentNodeView.MapModel = mapModel;
-            CurrentNodeView.SetFont();
             RefreshLayout();
         }
 
         /// <summary>
-        /// 按子节点和布局放置展开按钮，然后重新布局：非根节点有子节点时才显示，
+        /// 按模型重建内容，按子节点和布局放置展开按钮，然后重新布局：非根节点有子节点时才显示，
         /// 竖向布局放在下方，横向布局放在子节点所在的一侧
         /// </summary>
         public void RefreshLayout()
@@ -156,7 +155,7 @@ namespace WPFControls
             expandButton.Visibility = nodeModel.NodeType != MMNodeType.ROOT && nodeModel.GetChildsCount() != 0
                 ? Visibility.Visible : Visibility.Collapsed;
             UpdateExpandButton();
-            CurrentNodeView.InvalidateMeasure();
+            CurrentNodeView.SetFont();
             UpdateLayout();
         }
 
