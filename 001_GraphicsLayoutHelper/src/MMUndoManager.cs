@@ -10,6 +10,7 @@ namespace GraphicsLayoutHelper
     public class MMUndoManager
     {
         ActionManager actionManager;
+        int transactionDepth;
         public MMUndoManager()
         {
             this.actionManager = new ActionManager();
@@ -46,11 +47,21 @@ namespace GraphicsLayoutHelper
         {
             // Must be paired with endTransaction. Neither method publishes ReflushUndoState.
             this.actionManager.CreateTransaction();
+            this.transactionDepth++;
         }
 
         public void endTransaction()
         {
             this.actionManager.CommitTransaction();
+            this.transactionDepth = System.Math.Max(0, this.transactionDepth - 1);
+        }
+
+        /// <summary>
+        /// 是否在一组撤销中
+        /// </summary>
+        public bool isInTransection
+        {
+            get { return this.transactionDepth > 0; }
         }
 
         /// <summary>
