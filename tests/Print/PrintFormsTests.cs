@@ -13,7 +13,6 @@ using Xunit;
 
 namespace Tests.Print
 {
-    [Collection("Print")]
     public class PrintFormsTests
     {
         private static object Raise(Control control, string method, params object[] args)
@@ -99,7 +98,7 @@ namespace Tests.Print
                 popups.ForEach(p => p.Dispose());
             }
         }
-    
+
         /// <summary>
         /// Float steps of 0.2 from 1.0 leave 0.20000003 after four narrowings, which is above
         /// MinScale, so the fifth click goes on to about 0 and only the sixth clamps to 0.2. From
@@ -165,7 +164,7 @@ namespace Tests.Print
                 Assert.False(press(Keys.Control | Keys.Y));
             }
         }
-    
+
         [Fact]
         public void UpdateFontInfoRewritesTheStoredEntryOfKnownIdsOnly()
         {
@@ -197,7 +196,7 @@ namespace Tests.Print
             data.image = "data:image/png;base64";
             Assert.Null(data.GetValidBase64());
             Assert.Equal("data:image/png;base64", data.image);
-            Assert.Contains(errors, m => m.Type == MessageType.Error && m.Exception is ArgumentOutOfRangeException);
+            Assert.Contains(errors, m => m.Type == MessageType.Error && m.Message == "get vaild base64 data error！");
         }
     }
 }

@@ -9,7 +9,6 @@ using Xunit;
 
 namespace Tests.Print
 {
-    [Collection("Print")]
     public class PrintMgrTests
     {
         [Fact]
