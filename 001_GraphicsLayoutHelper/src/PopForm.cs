@@ -11,10 +11,13 @@ namespace GraphicsLayoutHelper
     public class PopForm : Form
     {
         /// <summary>
-        /// The icon slot: a 32 px square (the size of the popup icons) after the 20 px left
-        /// padding PreViewFormUtil lays its text out from, centred vertically.
+        /// The slot is a 32 px square (the size of the popup icons), centred vertically: the icon
+        /// after the 20 px left padding PreViewFormUtil lays its text out from, or, for a popup
+        /// that takes presses, its close image in the 40 px PreViewFormUtil leaves at the right.
         /// </summary>
         private const int PaddingLeft = 20;
+
+        private const int PaddingRight = 40;
 
         private const int IconSize = 32;
 
@@ -45,7 +48,8 @@ namespace GraphicsLayoutHelper
         protected override void OnLayout(LayoutEventArgs levent)
         {
             base.OnLayout(levent);
-            Rectangle rect = new Rectangle(PaddingLeft, (ClientSize.Height - IconSize) / 2, IconSize, IconSize);
+            int x = MouseDownCallBackHander == null ? PaddingLeft : ClientSize.Width - PaddingRight + (PaddingRight - IconSize) / 2;
+            Rectangle rect = new Rectangle(x, (ClientSize.Height - IconSize) / 2, IconSize, IconSize);
             ChangeLayoutCallBackHandler?.Invoke(rect);
         }
 

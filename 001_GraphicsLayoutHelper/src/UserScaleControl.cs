@@ -87,7 +87,8 @@ namespace GraphicsLayoutHelper
         {
             //缩小
             this.pictureBtn_Enlarge.Enabled = true;
-            if (this.graph.RotateRatio <= MinScale)
+            // Rounded, because four float steps of 0.2 from 1.0 leave 0.20000003.
+            if (Math.Round(this.graph.RotateRatio, 2) <= MinScale)
             {
                 this.graph.RotateRatio = MinScale;
                 this.pictureBtn_Narrow.Enabled = false;

@@ -100,9 +100,8 @@ namespace Tests.Print
         }
 
         /// <summary>
-        /// Float steps of 0.2 from 1.0 leave 0.20000003 after four narrowings, which is above
-        /// MinScale, so the fifth click goes on to about 0 and only the sixth clamps to 0.2. From
-        /// 0.2 the steps land on 1.0 exactly, and one more enlarge clamps and disables.
+        /// Four narrowings reach 0.2 and the fifth clamps there and disables; from 0.2 four
+        /// enlargings reach 1.0 and one more clamps and disables.
         /// </summary>
         [Fact]
         public void ZoomButtonsStepTheRatioAndDisableAtTheLimits()
@@ -126,8 +125,8 @@ namespace Tests.Print
                 Assert.False(button("pictureBtn_Pre").Enabled);
                 Assert.False(button("pictureBtn_Next").Enabled);
 
-                float[] down = Enumerable.Range(0, 6).Select(i => click(narrow)).ToArray();
-                Assert.Equal(new[] { 0.8, 0.6, 0.4, 0.2, 0, 0.2 }, down.Select(r => Math.Round(r, 4)));
+                float[] down = Enumerable.Range(0, 5).Select(i => click(narrow)).ToArray();
+                Assert.Equal(new[] { 0.8, 0.6, 0.4, 0.2, 0.2 }, down.Select(r => Math.Round(r, 4)));
                 Assert.False(narrow.Enabled);
                 Assert.True(enlarge.Enabled);
 
