@@ -272,13 +272,18 @@ namespace GraphicsLayoutHelper
         /// </summary>
         public void ValidateSubNodes()
         {
+            LinkSubNodes();
+            ApplyChildsVisible();
+        }
+
+        private void LinkSubNodes()
+        {
             foreach (MMBaseNode child in Childs)
             {
                 child.ParentNode = this;
-                child.ValidateSubNodes();
+                child.LinkSubNodes();
             }
             UpdateSideChilds();
-            ApplyChildsVisible();
         }
 
         private void UpdateSideChilds()
@@ -387,11 +392,16 @@ namespace GraphicsLayoutHelper
 
         private void ApplyChildsVisible()
         {
-            bool show = ShowsChilds && IsShownInTree;
+            ApplyChildsVisible(IsShownInTree);
+        }
+
+        private void ApplyChildsVisible(bool shown)
+        {
+            bool show = shown && ShowsChilds;
             foreach (MMBaseNode child in Childs)
             {
                 child.Visible = show;
-                child.ApplyChildsVisible();
+                child.ApplyChildsVisible(show);
             }
         }
         #endregion

@@ -12,7 +12,7 @@ namespace WPFControls
     /// <summary>
     /// 节点内容视图：边框内排列节点的文字和公式（NodeViewModel.DataContext），左侧是子图根节点的返回按钮，
     /// 右侧是子图标记。字体、颜色、对齐和宽度取自NodeModel和MapModel。
-    /// SetFont按当前模型重建视图模型和内容；其余Set*读取这个视图模型，它的属性每次都从节点模型重新计算。
+    /// SetFont按当前模型重建视图模型和内容（NodeControl创建它后即调用）；其余Set*读取这个视图模型，它的属性每次都从节点模型重新计算。
     /// </summary>
     public class NodeView : Border
     {
@@ -48,7 +48,6 @@ namespace WPFControls
             dock.Children.Add(MapSign);
             dock.Children.Add(contentPanel);
             Child = dock;
-            SetFont();
         }
 
         public NodeModel NodeModel { get; set; }
