@@ -45,11 +45,12 @@ namespace Tests.Persistence
                 new NodeRepository(databaseType).SaveToDatabase(root);
             });
             NodeRepository repository = new NodeRepository(databaseType);
-            NodeModel left = new NodeModel { NodeString = "左", NodeDirection = MMNodeDirection.LEFT, TextColor = "#FF112233", HideSubNode = true };
+            NodeModel left = new NodeModel { NodeString = "左", TextColor = "#FF112233", HideSubNode = true };
             NodeModel right = new NodeModel { NodeString = "公式", NodeType = MMNodeType.FORMULA };
             right.FormulaModels.Add(new FormulaModel { formulaLatex = "x^2", formulaLocation = 1, formulaBase64 = "iVBO" });
             right.FormulaModels.Add(new FormulaModel { formulaLatex = "\\frac{1}{2}", formulaLocation = 0 });
             repository.AddSubModel(left, null, root);
+            left.NodeDirection = MMNodeDirection.LEFT;
             repository.AddSubModel(right, null, root);
             repository.AddSubModel(new NodeModel { NodeString = "右一" }, new NodeIndex(-1, 0, 0), root);
             NodeModel grandchild = new NodeModel { NodeString = "孙", NodeType = MMNodeType.IMAGE, ImageBase64 = "R0lG", Alignment = MMTextAlignment.BaseRight };

@@ -101,13 +101,10 @@ namespace GraphicsLayoutHelper.NodeControl
         public void LoadImageFromImage(Image image)
         {
             Image = new Bitmap(image);
-            if (CanSaveImage)
+            using (MemoryStream stream = new MemoryStream())
             {
-                using (MemoryStream stream = new MemoryStream())
-                {
-                    Image.Save(stream, ImageFormat.Png);
-                    NodeModel.ImageBase64 = Convert.ToBase64String(stream.ToArray());
-                }
+                Image.Save(stream, ImageFormat.Png);
+                NodeModel.ImageBase64 = Convert.ToBase64String(stream.ToArray());
             }
             NodeModel.NodeSize = new KeyValuePair<int, int>(0, 0);
         }

@@ -38,7 +38,7 @@ namespace Business.BusinessModel.Repository
         }
 
         /// <summary>
-        /// 把子节点模型插入父节点的第nodeIndex.TotalIndex个位置（nodeIndex为null时放在最后），并保存两者
+        /// 把子节点模型插入父节点的第nodeIndex.TotalIndex个位置（nodeIndex为null时放在最后），取父节点的方向，并保存两者
         /// </summary>
         public void AddSubModel(NodeModel nodeModel, NodeIndex nodeIndex, NodeModel parentNodeModel)
         {
@@ -51,6 +51,7 @@ namespace Business.BusinessModel.Repository
                 parentNodeModel.SubNodeModels.Insert(nodeIndex.TotalIndex, nodeModel);
             }
             nodeModel.ParentIdentifier = parentNodeModel.Identifier;
+            nodeModel.NodeDirection = parentNodeModel.NodeDirection;
             nodeModel.MapModel = parentNodeModel.MapModel;
             nodeModel.MapIdentifier = parentNodeModel.MapIdentifier;
             nodeModel.ParentNodeModel = parentNodeModel;
