@@ -194,13 +194,20 @@ namespace GraphicsLayoutHelper
         {
             NodeRepository repository = new NodeRepository(ParentPage.DatabaseType);
             NodeModel oldParentModel = NodeModel.ParentNodeModel;
-            ParentNode?.RemoveChildNode(Id);
+            MMBaseNode oldParent = ParentNode;
             oldParentModel?.SubNodeModels.Remove(NodeModel);
+            ParentNode?.RemoveChildNode(Id);
             repository.AddSubModel(NodeModel, index, parent.NodeModel);
             parent.AddChildNode(this, index);
             if (oldParentModel != null)
             {
                 repository.SaveToDatabase(oldParentModel);
+            }
+            // Both parents are measured again and show a fold button exactly when they have children.
+            foreach (MMBaseNode changed in new[] { oldParent, parent }.Where(p => p != null))
+            {
+                changed.NodeModel.NodeSize = new KeyValuePair<int, int>(0, 0);
+                changed.CheckHasChilds();
             }
             parent.ApplyChildsVisible();
             ParentPage.RefreshLayout();
@@ -325,14 +332,17 @@ namespace GraphicsLayoutHelper
             RefreshInnerLayout();
         }
 
+        /// <summary>
+        /// 折叠或展开子树中所有有子节点的子孙节点，本节点的折叠状态不变
+        /// </summary>
         public void ChangeAllChildFoldState(bool collapsed, bool saveState)
         {
-            if (HasChildNode)
-            {
-                ChangeMyFoldState(collapsed, saveState);
-            }
             foreach (MMBaseNode child in Childs)
             {
+                if (child.HasChildNode)
+                {
+                    child.ChangeMyFoldState(collapsed, saveState);
+                }
                 child.ChangeAllChildFoldState(collapsed, saveState);
             }
         }
@@ -348,6 +358,7 @@ namespace GraphicsLayoutHelper
         public void ExpandOrCollapseSubNodes()
         {
             ChangeMyFoldState(!Folded, true);
+            GraphCanvas.EnbaleReflushLayout = true;
             ParentPage.RefreshLayout();
             ParentPage.Refresh();
         }
@@ -689,6 +700,7 @@ namespace GraphicsLayoutHelper
             new NodeRepository(ParentPage.DatabaseType).SaveToDatabase(NodeModel);
             NodeModel.NodeSize = new KeyValuePair<int, int>(0, 0);
             RefreshInnerLayout();
+            GraphCanvas.EnbaleReflushLayout = true;
             ParentPage.RefreshLayout();
         }
 

@@ -5,6 +5,7 @@ using System.Linq;
 using System.Windows.Forms;
 using Business.BusinessModel;
 using Business.BusinessModel.Model;
+using Business.BusinessModel.Repository;
 using Business.Enum;
 using GraphicsLayoutHelper;
 using GraphicsLayoutHelper.NodeControl;
@@ -145,6 +146,12 @@ namespace Tests.Layout
                 Assert.False(tree.A2.Visible);
                 tree.A.SetAllChildNodesVisible(true);
                 Assert.True(tree.A2.Visible);
+
+                // Collapse all folds the main topics, not the root, which has no fold button.
+                tree.Root.ChangeAllChildFoldState(true, true);
+                Assert.False(tree.Root.Folded);
+                Assert.True(tree.A.Visible && tree.A.Folded);
+                Assert.False(tree.A1.Visible || tree.A2.Visible);
             }
         }
 
@@ -173,6 +180,45 @@ namespace Tests.Layout
                 Assert.True(tree.B.IsPaternity(tree.A));
                 Assert.False(tree.C.IsPaternity(tree.B));
                 Assert.Equal(new[] { tree.A.Id, tree.A1.Id, tree.B.Id, tree.A2.Id }, tree.Root.GetAllDeleteChildIds(tree.A.Id));
+            }
+        }
+
+        [Fact]
+        public void DropFromTheRootsLeftSideUpdatesTheSideListsAndBothFoldButtons()
+        {
+            using (ImageTree tree = new ImageTree(PageLayoutType.CLASSICAL))
+            {
+                tree.Layout(new ClassicalLayoutHelper());
+                Assert.False(tree.B.ExpandButton.Visible);
+                tree.A.ChangeParent(tree.B, null);
+                Assert.Empty(tree.Root.LeftChilds);
+                Assert.Empty(tree.Root.NodeModel.LeftNodeModels);
+                Assert.Equal(new[] { tree.B.NodeModel, tree.C.NodeModel }, tree.Root.NodeModel.RightNodeModels);
+                Assert.True(tree.B.ExpandButton.Visible);
+
+                tree.A.ChangeParent(tree.C, null);
+                Assert.False(tree.B.ExpandButton.Visible);
+                Assert.True(tree.C.ExpandButton.Visible);
+            }
+        }
+
+        [Fact]
+        public void NewImageNodeUnderALeftSideNodeKeepsItsImageAndLiesOnTheLeft()
+        {
+            using (ImageTree tree = new ImageTree(PageLayoutType.CLASSICAL))
+            {
+                // As GraphCanvas.AddImageNodeControlFromImage and AddNodeControl add it.
+                MMImageNode node = new MMImageNode(new NodeModel { NodeType = MMNodeType.IMAGE }, tree.Page, tree.A);
+                node.LoadImageFromImage(new Bitmap(30, 20));
+                new NodeRepository(tree.Page.DatabaseType).AddSubModel(node.NodeModel, null, tree.A.NodeModel);
+                tree.A.AddChildNode(node);
+                tree.Page.Controls.Add(node);
+
+                node.UnloadImage();
+                tree.Layout(new ClassicalLayoutHelper());
+                Assert.Equal(new Size(30 + 8, 20 + 8), node.Size);
+                Assert.Equal(MMNodeDirection.LEFT, node.NodeModel.NodeDirection);
+                Assert.True(node.Right < tree.A.Left);
             }
         }
 
