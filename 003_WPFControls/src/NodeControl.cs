@@ -141,7 +141,7 @@ namespace WPFControls
 
         /// <summary>
         /// 按模型重建内容，按子节点和布局放置展开按钮，然后重新布局：非根节点有子节点时才显示，
-        /// 竖向布局放在下方，横向布局放在子节点所在的一侧
+        /// 放在子节点所在的一侧：竖向布局在下方，经典布局中根节点左侧的节点在左方，其余在右方
         /// </summary>
         public void RefreshLayout()
         {
@@ -149,7 +149,7 @@ namespace WPFControls
             Dock side = Dock.Right;
             if (CurrentNodeView.MapModel.LayoutType == PageLayoutType.VERTICAL)
                 side = Dock.Bottom;
-            else if (nodeModel.NodeDirection == MMNodeDirection.LEFT)
+            else if (CurrentNodeView.MapModel.LayoutType == PageLayoutType.CLASSICAL && nodeModel.NodeDirection == MMNodeDirection.LEFT)
                 side = Dock.Left;
             DockPanel.SetDock(expandButton, side);
             expandButton.Visibility = nodeModel.NodeType != MMNodeType.ROOT && nodeModel.GetChildsCount() != 0
