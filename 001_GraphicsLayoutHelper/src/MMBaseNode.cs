@@ -80,7 +80,11 @@ namespace GraphicsLayoutHelper
             get { return Childs.Count > 0; }
         }
 
-        public bool Folded { get; private set; }
+        public bool Folded
+        {
+            get { return NodeModel.Folded; }
+            private set { NodeModel.Folded = value; }
+        }
 
         public bool IsSelected
         {

@@ -161,7 +161,7 @@ namespace WPFControls
 
         private void UpdateExpandButton()
         {
-            expandButton.Content = CurrentNodeView.NodeModel.HideSubNode ? "+" : "−";
+            expandButton.Content = CurrentNodeView.NodeModel.Folded ? "+" : "−";
         }
 
         private void NodeView_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)

@@ -65,6 +65,11 @@ namespace Business.BusinessModel
         public bool HideSubNode { get; set; }
 
         /// <summary>
+        /// 子节点当前是否收起（MMBaseNode.Folded，不保存，可与HideSubNode不同），节点视图的展开按钮按它显示
+        /// </summary>
+        public bool Folded { get; set; }
+
+        /// <summary>
         /// 缓存的大小（宽，高）和位置（x，y）；(0,0)表示未知，需要重新测量
         /// </summary>
         public KeyValuePair<int, int> NodeSize { get; set; }
