@@ -146,9 +146,9 @@ namespace GraphicsLayoutHelper.NodeControl
         {
             ParentPage.AddNormalNodeBtn.Hide();
             ParentPage.AddNoteNodeBtn.Hide();
-            // A press within 5 WPF units of the control's left edge resizes from the left.
+            // A press within 5 WPF units of the content's left edge resizes from the left.
             // Anything further right resizes from the right.
-            if (e.GetPosition(nodeControl).X <= 5)
+            if (e.GetPosition(nodeControl.CurrentNodeView).X <= 5)
             {
                 leftOrRight = true;
             }
