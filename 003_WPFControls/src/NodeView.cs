@@ -3,6 +3,7 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Documents;
+using System.Windows.Media;
 using Business.BusinessModel;
 using Business.Enum;
 using WPFControls.ViewModel;
@@ -48,6 +49,11 @@ namespace WPFControls
             dock.Children.Add(MapSign);
             dock.Children.Add(contentPanel);
             Child = dock;
+            nodeModel.PropertyChanged += (s, e) =>
+            {
+                if (e.PropertyName == "IsSelected")
+                    SetBorderColor();
+            };
         }
 
         public NodeModel NodeModel { get; set; }
@@ -115,9 +121,14 @@ namespace WPFControls
             TexboxWidth = NodeMaxWidth - TextMargin;
         }
 
+        /// <summary>
+        /// 边框色；选中时与图片节点一样画宽2的选中色边框，内边距少1，节点大小不变
+        /// </summary>
         public void SetBorderColor()
         {
-            BorderBrush = viewModel.BorderColor;
+            BorderBrush = NodeModel.IsSelected ? new SolidColorBrush(Color.FromRgb(0, 120, 215)) : viewModel.BorderColor;
+            BorderThickness = new Thickness(NodeModel.IsSelected ? 2 : 1);
+            Padding = new Thickness(EdgeWidth - BorderThickness.Left);
         }
 
         public void SetAlignment()

@@ -13,6 +13,7 @@ namespace Business.BusinessModel
     public class NodeModel : INotifyPropertyChanged
     {
         private NodeModel parentNodeModel;
+        private bool isSelected;
 
         public event PropertyChangedEventHandler PropertyChanged;
 
@@ -57,7 +58,19 @@ namespace Business.BusinessModel
         public MMTextAlignment Alignment { get; set; }
         public int MaxWidth { get; set; }
         public SkinModel SkinModel { get; set; }
-        public bool IsSelected { get; set; }
+
+        /// <summary>
+        /// 是否选中，设置时通知"IsSelected"（节点视图据此显示选中边框）
+        /// </summary>
+        public bool IsSelected
+        {
+            get { return isSelected; }
+            set
+            {
+                isSelected = value;
+                PropertyChanged?.Invoke(this, new PropertyChangedEventArgs("IsSelected"));
+            }
+        }
 
         /// <summary>
         /// 子节点是否收起
