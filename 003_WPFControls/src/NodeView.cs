@@ -112,7 +112,7 @@ namespace WPFControls
             ReturnButton.Visibility = NodeModel.NodeType == MMNodeType.ROOT && MapModel.SourceNodeModel != null
                 ? Visibility.Visible : Visibility.Collapsed;
 
-            // 最宽的一个词或公式不能再换行，决定最小宽度；用户设置过的宽度优先于视图模型的默认宽度
+            // 词在文字区内换行，只有公式不能换行：最宽的公式决定最小宽度；用户设置过的宽度优先于视图模型的默认宽度
             double widest;
             MeasureItems(out widest);
             contentPanel.MinWidth = widest;
@@ -160,7 +160,7 @@ namespace WPFControls
         }
 
         /// <summary>
-        /// 不限宽度逐个测量词和公式，返回排成一行的总宽度；widest为最宽的一个
+        /// 不限宽度逐个测量词和公式，返回排成一行的总宽度；widest为最宽的公式（词能换行，不计）
         /// </summary>
         private double MeasureItems(out double widest)
         {
@@ -170,7 +170,8 @@ namespace WPFControls
             {
                 item.Measure(new Size(double.PositiveInfinity, double.PositiveInfinity));
                 total += item.DesiredSize.Width;
-                widest = Math.Max(widest, item.DesiredSize.Width);
+                if (!(item is TextBlock))
+                    widest = Math.Max(widest, item.DesiredSize.Width);
             }
             return total;
         }
