@@ -13,6 +13,7 @@ namespace Business.BusinessModel
     public class NodeModel : INotifyPropertyChanged
     {
         private NodeModel parentNodeModel;
+        private bool isSelected;
 
         public event PropertyChangedEventHandler PropertyChanged;
 
@@ -57,12 +58,29 @@ namespace Business.BusinessModel
         public MMTextAlignment Alignment { get; set; }
         public int MaxWidth { get; set; }
         public SkinModel SkinModel { get; set; }
-        public bool IsSelected { get; set; }
+
+        /// <summary>
+        /// 是否选中，设置时通知"IsSelected"（节点视图据此显示选中边框）
+        /// </summary>
+        public bool IsSelected
+        {
+            get { return isSelected; }
+            set
+            {
+                isSelected = value;
+                PropertyChanged?.Invoke(this, new PropertyChangedEventArgs("IsSelected"));
+            }
+        }
 
         /// <summary>
         /// 子节点是否收起
         /// </summary>
         public bool HideSubNode { get; set; }
+
+        /// <summary>
+        /// 子节点当前是否收起（MMBaseNode.Folded，不保存，可与HideSubNode不同），节点视图的展开按钮按它显示
+        /// </summary>
+        public bool Folded { get; set; }
 
         /// <summary>
         /// 缓存的大小（宽，高）和位置（x，y）；(0,0)表示未知，需要重新测量
