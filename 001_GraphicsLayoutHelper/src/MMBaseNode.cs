@@ -717,6 +717,8 @@ namespace GraphicsLayoutHelper
                 menu.MenuItems.Add(Util.CreateMenuItem("新建子节点", (s, e) => ParentPage.AddNodeFromEnter(this)));
                 menu.MenuItems.Add(Util.CreateMenuItem("新建标注子节点", (s, e) => ParentPage.AddNodeFromShiftTab(this)));
             }
+            // The window is created with the menu, so its page has loaded by the first 插入公式.
+            FormulaWebForm.GetInstance();
             menu.MenuItems.Add(Util.CreateMenuItem("插入公式", (s, e) => FormulaWebForm.GetInstance(this).ShowOut()));
             if (Level > 0)
             {
