@@ -399,6 +399,12 @@ namespace MindMath.Controls
             e.Handled = true;
         }
 
+        protected override void OnGotKeyboardFocus(KeyboardFocusChangedEventArgs e)
+        {
+            base.OnGotKeyboardFocus(e);
+            Active(true, false);
+        }
+
         protected override void OnLostKeyboardFocus(KeyboardFocusChangedEventArgs e)
         {
             base.OnLostKeyboardFocus(e);
@@ -554,6 +560,8 @@ namespace MindMath.Controls
 
         protected override void OnRender(DrawingContext drawingContext)
         {
+            // A transparent background, so a click anywhere on the editor hits it, even when empty.
+            drawingContext.DrawRectangle(Brushes.Transparent, null, new Rect(RenderSize));
             renderer.Draw(drawingContext, rootBox, selectionBackground, handler.CaretBoxInfo, isActive);
         }
     }
