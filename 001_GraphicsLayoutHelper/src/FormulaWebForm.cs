@@ -237,7 +237,7 @@ namespace GraphicsLayoutHelper
             formulaData.Append("[{");
             // The id is the text "null", not a JSON null.
             formulaData.Append("\"id\": \"" + "null" + "\",");
-            formulaData.Append("\"latex\":\"" + latex + "\"");
+            formulaData.Append("\"latex\":" + JsonConvert.SerializeObject(latex));
             formulaData.Append("}]");
             string _result = formulaData.ToString();
             WebBrowser.Document.InvokeScript("createImages", new object[] { _result });

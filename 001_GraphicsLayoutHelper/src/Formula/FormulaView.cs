@@ -605,11 +605,11 @@ namespace GraphicsLayoutHelper.Formula
         {
             if (TargetNode != null)
             {
-                // Reverses the tokens from InitWebData; %9MB101; and %9MB102; come back as real
-                // line breaks.
+                // Reverses the tokens from InitWebData; %9MB101; and %9MB102; come back as the
+                // literal text they stood for, not as line breaks.
                 var nodeString = _nodeString
-                .Replace("%9MB101;", "\r\n")
-                .Replace("%9MB102;", "\n")
+                .Replace("%9MB101;", "\\r\\n")
+                .Replace("%9MB102;", "\\n")
                 .Replace("%9MB103;", "\\")
                 .Replace("%9MB104;", "'")
                 .Replace("%9MB105;", "\"");
