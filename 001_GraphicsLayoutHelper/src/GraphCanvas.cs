@@ -900,6 +900,7 @@ namespace GraphicsLayoutHelper
             gCap.Clear(BackColor);
             node.DrawCapture(this, gCap, x, y);
             DrawConnectPaths(gCap, node, x, y);
+            gCap.Dispose();
             return cap;
         }
 
@@ -1510,8 +1511,18 @@ namespace GraphicsLayoutHelper
 
         private void Reload(Control container)
         {
-            Controls.Clear();
-            CreateGraphics().Clear(BackColor);
+            // Only the node controls go; the add buttons and helper controls stay. The tree is
+            // rebuilt from a new root.
+            foreach (MMBaseNode node in NodeList)
+            {
+                Controls.Remove(node);
+            }
+            NodeList.Clear();
+            RootNode = null;
+            using (Graphics graphics = CreateGraphics())
+            {
+                graphics.Clear(BackColor);
+            }
             LoadData(NodeModels, MapModel);
             container.BackColor = this.BackColor;
         }
@@ -1754,11 +1765,12 @@ namespace GraphicsLayoutHelper
             // so the next layout measures it again.
             node.ParentNode.RefreshInnerLayout();
             node.ParentNode.NodeModel.NodeSize = new KeyValuePair<int, int>(0, 0);
-            // The layout flag is forced on just for this refresh and left off afterwards. Callers
-            // must switch it back on before later layouts can run.
+            // The layout flag is forced on just for this refresh and then set back to the
+            // caller's value.
+            bool enableLayout = EnbaleReflushLayout;
             EnbaleReflushLayout = true;
             RefreshLayout();
-            EnbaleReflushLayout = false;
+            EnbaleReflushLayout = enableLayout;
             RefreshPageCtrlOrgInfo();
             UpdateNodeNotifyRelation(node);
             EventAggregatorRepository.GetInstance().eventAggregator.GetEvent<ScrollNodeToPageCenter>().Publish(node);
@@ -1849,7 +1861,7 @@ namespace GraphicsLayoutHelper
             ResizePageSize();
             LayoutHelper.LayoutNodeAndSubnodes(RootNode, new Point(0, 0), false);
             // Sizes and locations are saved on a separate thread so the UI does not wait on the
-            // database. The save reads the node controls' Size and Location from that thread.
+            // database. The node controls' Size and Location are still read on the UI thread.
             Thread thread = new Thread(SaveNodeSizeAndLocation2Database);
             thread.Start();
         }
@@ -1915,16 +1927,20 @@ namespace GraphicsLayoutHelper
 
         private void SaveNodeSizeAndLocation2Database()
         {
-            // Each model's size and location are updated from its control before saving. Nothing
-            // is written when NodeList is empty.
+            // Each model's size and location are updated from its control before saving. That
+            // step runs on the UI thread, which owns NodeList and the controls; only the save runs
+            // on this thread. Nothing is written when NodeList is empty.
             List<NodeModel> nodeModels = new List<NodeModel>();
-            foreach (MMBaseNode node in NodeList)
+            Invoke(new MethodInvoker(() =>
             {
-                NodeModel model = node.NodeModel;
-                model.NodeSize = new KeyValuePair<int, int>(node.Size.Width, node.Size.Height);
-                model.NodeLocation = new KeyValuePair<int, int>(node.Location.X, node.Location.Y);
-                nodeModels.Add(model);
-            }
+                foreach (MMBaseNode node in NodeList)
+                {
+                    NodeModel model = node.NodeModel;
+                    model.NodeSize = new KeyValuePair<int, int>(node.Size.Width, node.Size.Height);
+                    model.NodeLocation = new KeyValuePair<int, int>(node.Location.X, node.Location.Y);
+                    nodeModels.Add(model);
+                }
+            }));
             if (nodeModels.Count > 0)
             {
                 NodeRepository repository = new NodeRepository(DatabaseType);
@@ -2256,7 +2272,9 @@ namespace GraphicsLayoutHelper
 
         public void ClearDrawConnectPathImage()
         {
+            Image image = this.BackgroundImage;
             this.BackgroundImage = null;
+            image?.Dispose();
             CanReDraw = true;
         }
 
@@ -2276,6 +2294,7 @@ namespace GraphicsLayoutHelper
             Graphics g = CreateGraphics();
             g.SmoothingMode = SmoothingMode.AntiAlias;
             DrawConnectPaths(g);
+            g.Dispose();
             Refresh();
         }
 
