@@ -65,10 +65,11 @@ namespace GraphicsLayoutHelper
             this.count += 1;
             // Changes made while restoring or while the control is hidden do not create undo
             // steps. oldRtfValue is still updated below, so the first visible edit undoes back to
-            // the text loaded while hidden.
+            // the text loaded while hidden. A new edit ends what could be redone.
             if (!this.isRedo && this.Visible)
             {
                 UndoList.Push(this.oldRtfValue);
+                RedoList.Clear();
             }
             // Always holds the latest Rtf, so the next push stores the state from before that
             // change.
@@ -123,8 +124,8 @@ namespace GraphicsLayoutHelper
             HideCaret(this.Handle);
         }
 
-        [DllImport("USER32.dll", CallingConvention = CallingConvention.Cdecl)]
-        static extern IntPtr SendMessage(IntPtr hWnd, int msg, int wParam, long lParam);
+        [DllImport("USER32.dll")]
+        static extern IntPtr SendMessage(IntPtr hWnd, int msg, int wParam, IntPtr lParam);
 
         const int WM_USER = 1024;
         const int EM_FORMATRANGE = (WM_USER + 57);
@@ -180,7 +181,7 @@ namespace GraphicsLayoutHelper
                         Marshal.StructureToPtr(fmtRange, lParam, false);
                         // wParam 1 renders rather than only measuring. SendMessage returns after
                         // the message is handled, so the struct buffer is freed right after.
-                        SendMessage(this.Handle, EM_FORMATRANGE, 1, lParam.ToInt64());
+                        SendMessage(this.Handle, EM_FORMATRANGE, 1, lParam);
                         Marshal.FreeCoTaskMem(lParam);
 
                         // The HDC must be released before the Graphics is used again or disposed.
@@ -189,7 +190,8 @@ namespace GraphicsLayoutHelper
                 }
 
                 if (img != null)
-                    return (Bitmap)img.Clone();
+                    using (img)
+                        return (Bitmap)img.Clone();
             }
             catch (Exception ex)
             {
