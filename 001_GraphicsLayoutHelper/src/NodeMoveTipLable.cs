@@ -63,9 +63,13 @@ namespace GraphicsLayoutHelper
             Graphics g = pe.Graphics;
             g.SmoothingMode = System.Drawing.Drawing2D.SmoothingMode.AntiAlias;
             //填充背景
-            g.FillPath(getBrush(), getFillPath());
+            using (SolidBrush brush = getBrush())
+            using (GraphicsPath fillPath = getFillPath())
+                g.FillPath(brush, fillPath);
             //绘制边框
-            g.DrawPath(getPen(), getBorderPath());
+            using (Pen pen = getPen())
+            using (GraphicsPath borderPath = getBorderPath())
+                g.DrawPath(pen, borderPath);
             base.OnPaint(pe);
         }
 
@@ -136,7 +140,7 @@ namespace GraphicsLayoutHelper
         /// <returns></returns>
         private SolidBrush getBrush()
         {
-            return new SolidBrush(DefaultBackColor);
+            return new SolidBrush(DefBackColor);
         }
 
         

@@ -203,6 +203,25 @@ namespace Tests.Layout
         }
 
         [Fact]
+        public void TheDropTipShowsAboveTheTargetFilledWithItsRed()
+        {
+            using (ImageTree tree = new ImageTree(PageLayoutType.CLASSICAL))
+            {
+                tree.Layout(new ClassicalLayoutHelper());
+                tree.Page.ShowNodeMoveTipLable(tree.B);
+                NodeMoveTipLable tip = tree.Page.Controls.OfType<NodeMoveTipLable>().Single();
+                Assert.True(tip.Visible);
+                Assert.Equal(new Point(tree.B.Left, tree.B.Top - 5 - tip.Height), tip.Location);
+                using (Bitmap bitmap = new Bitmap(tip.Width, tip.Height))
+                {
+                    tip.DrawToBitmap(bitmap, new Rectangle(Point.Empty, tip.Size));
+                    Color fill = bitmap.GetPixel(6, tip.Height / 2);
+                    Assert.True(fill.R > fill.G + 50 && fill.R > fill.B + 50, fill.ToString());
+                }
+            }
+        }
+
+        [Fact]
         public void NewImageNodeUnderALeftSideNodeKeepsItsImageAndLiesOnTheLeft()
         {
             using (ImageTree tree = new ImageTree(PageLayoutType.CLASSICAL))

@@ -462,7 +462,8 @@ namespace GraphicsLayoutHelper.NodeControl
         private void SignMapClick()
         {
             MapModel mapModel;
-            // With exactly one content map, that map is opened directly.
+            // With exactly one content map, that map is opened directly; with more, a menu of them
+            // opens at the cursor.
             if (NodeModel.ContentMapModels.Count == 1)
             {
                 mapModel = NodeModel.ContentMapModels[0];
@@ -479,6 +480,7 @@ namespace GraphicsLayoutHelper.NodeControl
                     menu.MenuItems.Add(mitem);
                     i++;
                 }
+                menu.Show(this, PointToClient(Cursor.Position));
             }
         }
 
