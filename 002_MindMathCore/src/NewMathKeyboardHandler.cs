@@ -287,16 +287,17 @@ namespace MindMath.Core
 						{
 							DeleteByCaretSource();
 						}
-						catch (Exception ex)
+						catch (Exception)
 						{
-							throw ex;
+							throw;
 						}
 					}
 					// The selection is always cleared afterwards, even when nothing was deleted.
 					Owner.CurrentSelectedBoxes = new List<Box>();
 				}
-				catch (Exception)
+				catch (Exception ex)
 				{
+					Infrastucture.Logger.LogException("删除出错：", ex);
 				}
 			});
 		}
@@ -317,9 +318,9 @@ namespace MindMath.Core
 					Owner.UpdateFormula(formula, needRender);
 				}
 			}
-			catch (Exception ex)
+			catch (Exception)
 			{
-				throw ex;
+				throw;
 			}
 		}
 		/// <summary>
@@ -338,9 +339,9 @@ namespace MindMath.Core
 						{
 							DeleteByCaretSource();
 						}
-						catch (Exception ex)
+						catch (Exception)
 						{
-							throw ex;
+							throw;
 						}
 					}
 					breakLineEnable = GetBreakLineEnableAtCaret(this.CaretBoxInfo);
@@ -361,8 +362,10 @@ namespace MindMath.Core
 						}
 					}
 				}
-				catch (Exception)
+				catch (Exception ex)
 				{
+					breakLineEnable = false;
+					Infrastucture.Logger.LogException("换行出错：", ex);
 				}
 			}, false);
 			return breakLineEnable;
@@ -1095,7 +1098,7 @@ namespace MindMath.Core
 					}
 					if (box.Children.Count != 0)
 					{
-						CaretBoxInfo leftAcceptCaretBox = GetLeftAcceptCaretBox(box);
+						CaretBoxInfo leftAcceptCaretBox = GetRightAcceptCaretBox(box);
 						if (leftAcceptCaretBox != null)
 						{
 							return leftAcceptCaretBox;
@@ -1329,7 +1332,7 @@ namespace MindMath.Core
 						double rightDistance = Math.Abs(currPoint.X - rightPoint.X);
 						// The comparison is <= so that, of boxes at an equal distance, the later
 						// one wins.
-						if (leftDistance <= minHorizontalDistance)
+						if (leftDistance <= minHorizontalDistance || rightDistance <= minHorizontalDistance)
 						{
 							minHorizontalDistance = leftDistance;
 							caretAtLeft = true;
@@ -1510,6 +1513,7 @@ namespace MindMath.Core
 				CaretBoxInfo rightBox = GetRightBox(this.CaretBoxInfo.Box, !isShiftKeyDown);
 				if (rightBox != null)
 				{
+					VerifyTargetBoxInfoAfterCaretMove(rightBox, Direction.Right, isShiftKeyDown);
 					UpdateCaretBoxInfoAndRefreshSource(rightBox);
 					Owner.Render();
 				}
@@ -1529,6 +1533,7 @@ namespace MindMath.Core
 						rightBox = new CaretBoxInfo(box, false);
 						if (!this.CaretBoxInfo.IsCaretAtSamePostion(rightBox))
 						{
+							VerifyTargetBoxInfoAfterCaretMove(rightBox, Direction.Right, isShiftKeyDown);
 							UpdateCaretBoxInfoAndRefreshSource(rightBox);
 							Owner.Render();
 						}
