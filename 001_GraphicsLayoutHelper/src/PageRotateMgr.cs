@@ -172,7 +172,7 @@ namespace GraphicsLayoutHelper
                 int y = (int)infoArray[1];
                 int width = (int)infoArray[2];
                 int height = (int)infoArray[3];
-                float fontSize = (int)infoArray[4];
+                float fontSize = infoArray[4];
 
                 StringBuilder strBuilder = new StringBuilder();
                 strBuilder.Append(x + ";");

@@ -86,14 +86,16 @@ namespace GraphicsLayoutHelper.Formula
             formulaSelectControl1.latexItems = new List<Associate>();
         }
 
+        private int breakCount;
         public void BreakAssociate() {
-
+            int count = System.Threading.Interlocked.Increment(ref breakCount);
             System.Threading.Tasks.Task.Run(()=>{
                 // This runs on a pool thread, so the flag is cleared and restored without blocking
-                // the UI thread.
+                // the UI thread. Only the latest pick restores it, so each pause lasts half a second.
                 CanAssociate = false;
                 System.Threading.Thread.Sleep(500);
-                CanAssociate = true;
+                if (count == breakCount)
+                    CanAssociate = true;
             });
         }
         public void OnResponseHotkey(int hotkey) {
