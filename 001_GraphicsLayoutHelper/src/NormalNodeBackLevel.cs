@@ -88,7 +88,11 @@ namespace GraphicsLayoutHelper
         {
             base.OnSizeChanged(e);
             // Paths and side strips are rebuilt on every size change. OnPaint and the hit tests
-            // use these cached values, so they always match the current size.
+            // use these cached values, so they always match the current size. The old paths are
+            // disposed first.
+            _backGroundpath?.Dispose();
+            NormalBorderPath?.Dispose();
+            MouseHoverBorderPath?.Dispose();
             _backGroundpath = GetFillPath();
             NormalBorderPath = GetBorderPath();
             MouseHoverBorderPath = GetFocuBorderPath();
@@ -108,6 +112,7 @@ namespace GraphicsLayoutHelper
                 {
                     e.Graphics.FillPath(b, _backGroundpath);
                 }
+                b.Dispose();
 
 
                 if (IsMouseClick && this.MouseHoverBorderPath != null)
@@ -116,6 +121,7 @@ namespace GraphicsLayoutHelper
                     dp.LineJoin = LineJoin.Round;
                     dp.StartCap = LineCap.Round;
                     e.Graphics.DrawPath(dp,  this.MouseHoverBorderPath);
+                    dp.Dispose();
                 }
 
                 if (NormalBorderPath != null)
@@ -124,6 +130,7 @@ namespace GraphicsLayoutHelper
                     dp.LineJoin = LineJoin.Round;
                     dp.StartCap = LineCap.Round;
                     e.Graphics.DrawPath(dp, NormalBorderPath);
+                    dp.Dispose();
                 }
 
                 if (IsMouseHover && this.MouseHoverBorderPath != null)
@@ -132,6 +139,7 @@ namespace GraphicsLayoutHelper
                     pen.LineJoin = LineJoin.Round;
                     pen.StartCap = LineCap.Round;
                     e.Graphics.DrawPath(pen, this.MouseHoverBorderPath);
+                    pen.Dispose();
                 }
 
 
@@ -285,8 +293,8 @@ namespace GraphicsLayoutHelper
                     this.TargetNode.ParentPage.CanReDraw = false;
                     this.TargetNode.ParentPage.SetDrawConnectPathImage();
                     // Left edge: width 120 dragged 20 px left gives drtX -20, newW 140, and the
-                    // node moves 20 px left so its right edge stays put. Right edge: 20 px right
-                    // gives 140 with the node fixed.
+                    // node moves 20 px left so its right edge stays put, also at the minimum width.
+                    // Right edge: 20 px right gives 140 with the node fixed.
                     var drtX = this._currMouseScreenPos.X - this._mouseDownPos.X;
                     var newW = 0;
                     var viewX = 0;
@@ -294,7 +302,7 @@ namespace GraphicsLayoutHelper
                     if (_isDownInLeftSideRegion)
                     {
                         newW = this._textBoxorSize.Width - drtX;
-                        this.TargetNode.Location = new Point(this._targetNodeorPosition.X + drtX, this._targetNodeorPosition.Y);
+                        this.TargetNode.Location = new Point(this._targetNodeorPosition.X + Math.Min(drtX, this._textBoxorSize.Width - ((MMNormalNode)this.TargetNode).TextBoxMinWidth), this._targetNodeorPosition.Y);
                     }
                     else if (_isDownInRightSideRegion)
                     {

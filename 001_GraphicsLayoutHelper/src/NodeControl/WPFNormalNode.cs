@@ -787,6 +787,9 @@ namespace GraphicsLayoutHelper.NodeControl
                 {
                     width = 80;
                 }
+                // A clamped left-edge drag stops the node where the clamped width puts it.
+                if (leftOrRight == true)
+                    Location = new Point(_mouseDownPos.X + pageOffsetX + initialWidth + 16 - width, Location.Y);
 
                 // The text box is kept 30 narrower than the node.
                 nodeControl.CurrentNodeView.TexboxWidth = width - 30;
