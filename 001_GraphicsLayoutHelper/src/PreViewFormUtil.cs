@@ -62,14 +62,17 @@ namespace GraphicsLayoutHelper
                 int iconHeight = maskInfo.Height;
 
                 mp.SmoothingMode = SmoothingMode.AntiAlias;
-                mp.FillPath(new SolidBrush(Color.FromArgb(67,67,68)),bgRect);
+                using (SolidBrush brush = new SolidBrush(Color.FromArgb(67,67,68)))
+                    mp.FillPath(brush,bgRect);
 
                 mp.DrawImage(Resources.loading_node_icon,new Point(x,y));
 
                 Font font = new Font("微软雅黑", 14, FontStyle.Regular);
 
                 // Vertically centered using the size measured earlier with the same font size.
-                mp.DrawString("生成预览图中...", font, new SolidBrush(Color.White),  new PointF(paddingLeft + iconSize.Width + horSpace,(height - tipSize.Height)/2));
+                using (SolidBrush brush = new SolidBrush(Color.White))
+                    mp.DrawString("生成预览图中...", font, brush,  new PointF(paddingLeft + iconSize.Width + horSpace,(height - tipSize.Height)/2));
+                font.Dispose();
             };
 
             return popForm;
@@ -125,10 +128,12 @@ namespace GraphicsLayoutHelper
             popForm.DrawMaskCallBackHander += (mp) =>
             {
                 mp.SmoothingMode = SmoothingMode.AntiAlias;
-                mp.FillPath(new SolidBrush(Color.FromArgb(67,67,68)),bgRect);
+                using (SolidBrush brush = new SolidBrush(Color.FromArgb(67,67,68)))
+                    mp.FillPath(brush,bgRect);
 
                 mp.DrawImage(Resources.scan_icon2,iconPoint);
-                mp.DrawString(tipText, font, new SolidBrush(Color.White), new PointF(paddingLeft + iconSize.Width/3 + horSpace, (height - tipSize.Height) / 2));
+                using (SolidBrush brush = new SolidBrush(Color.White))
+                    mp.DrawString(tipText, font, brush, new PointF(paddingLeft + iconSize.Width/3 + horSpace, (height - tipSize.Height) / 2));
 
                 mp.DrawImage(Resources.PreView_Ok, closeRect);
             };

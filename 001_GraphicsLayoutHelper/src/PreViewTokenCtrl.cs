@@ -57,6 +57,7 @@ namespace GraphicsLayoutHelper
                     int y = 0;
                     pe.Graphics.SmoothingMode = SmoothingMode.HighQuality;
                     pe.Graphics.DrawImage(lableImg, new Point(x, y));
+                    lableImg.Dispose();
                 }
             }
 
@@ -69,7 +70,9 @@ namespace GraphicsLayoutHelper
                 // measured with the same font it is drawn in.
                 int signWatherPointX= this.Width - (int)size.Width-10;
                 int signWatherPointY = Height - (int)size.Height-5;
-                pe.Graphics.DrawString(_signWaterText, signWaterFont, new SolidBrush(c), new Point(signWatherPointX,signWatherPointY));
+                using (SolidBrush brush = new SolidBrush(c))
+                    pe.Graphics.DrawString(_signWaterText, signWaterFont, brush, new Point(signWatherPointX,signWatherPointY));
+                signWaterFont.Dispose();
             }
 
             // Width-1 and Height-1 keep the 1 px border inside the client area, because
@@ -78,6 +81,7 @@ namespace GraphicsLayoutHelper
             pe.Graphics.SmoothingMode = SmoothingMode.AntiAlias;
             Pen penBgRect = new Pen(Color.LightGray, 1);
             pe.Graphics.DrawRectangle(penBgRect, bgRect);
+            penBgRect.Dispose();
             // The background image is painted earlier in OnPaintBackground, so the overlays above
             // sit on top of the page. Paint handlers raised here run after them.
             base.OnPaint(pe);

@@ -722,7 +722,9 @@ namespace GraphicsLayoutHelper
 
             g.SmoothingMode = SmoothingMode.AntiAlias;
             GraphicsPath rectpath = Util.GetRoundRectanglePath(new Rectangle(x, y, width, height), round);
-            g.FillPath(new SolidBrush(bgColor), rectpath);
+            using (SolidBrush brush = new SolidBrush(bgColor))
+                g.FillPath(brush, rectpath);
+            rectpath.Dispose();
             int iconX = x + leftM + 2;
             // height is always at least 4 px more than the icon height, so the icon sits at least
             // 2 px from the top.
@@ -731,7 +733,9 @@ namespace GraphicsLayoutHelper
 
             int textX = x + leftM + iconSize.Width + iconTextLable;
             int textY = y + topM;
-            g.DrawString(text, font, new SolidBrush(fontColor), new Point(textX,textY));
+            using (SolidBrush brush = new SolidBrush(fontColor))
+                g.DrawString(text, font, brush, new Point(textX,textY));
+            font.Dispose();
         }
 
         /// <summary>
@@ -772,6 +776,7 @@ namespace GraphicsLayoutHelper
                 int y = 0;
 
                 g.DrawImage(pnnr, new Point(x, y));
+                pnnr.Dispose();
             }
 
             return resImg;
@@ -820,7 +825,8 @@ namespace GraphicsLayoutHelper
 
             // Text is measured on a 1 x 1 scratch bitmap so the tag bitmap can be created at its
             // final size.
-            using (Graphics g = Graphics.FromImage(new Bitmap(1, 1)))
+            using (Bitmap scratch = new Bitmap(1, 1))
+            using (Graphics g = Graphics.FromImage(scratch))
             {
                 SizeF textSize = g.MeasureString(text, font);
 
@@ -846,7 +852,8 @@ namespace GraphicsLayoutHelper
                 using (Graphics imgG = Graphics.FromImage(pnnr))
                 {
                     imgG.SmoothingMode = SmoothingMode.AntiAlias;
-                    imgG.FillPath(new SolidBrush(bgColor), nodePath);
+                    using (SolidBrush brush = new SolidBrush(bgColor))
+                        imgG.FillPath(brush, nodePath);
                     if(drawIcon)
                     {
                         int iconX = leftM + 1;
@@ -861,8 +868,11 @@ namespace GraphicsLayoutHelper
                         textX = leftM + 1;
                     }
                     int textY = topM;
-                    imgG.DrawString(text, font, new SolidBrush(fontColor), new Point(textX, textY));
+                    using (SolidBrush brush = new SolidBrush(fontColor))
+                        imgG.DrawString(text, font, brush, new Point(textX, textY));
                 }
+                nodePath.Dispose();
+                font.Dispose();
 
                 // Not disposed here. The caller owns the returned bitmap.
                 return pnnr;
