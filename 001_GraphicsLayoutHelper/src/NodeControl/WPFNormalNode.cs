@@ -758,7 +758,6 @@ namespace GraphicsLayoutHelper.NodeControl
                 if (leftOrRight == true)
                 {
                     //左
-                    Location = new Point(Cursor.Position.X + pageOffsetX, Location.Y);
                     int distance = Cursor.Position.X - _mouseDownPos.X;
                     // Left-edge drags mirror the cursor: moving 30 px left from a 200 px start
                     // gives 200 + 30 + 16 = 246. A right-edge drag of 30 px right gives the same
@@ -787,7 +786,8 @@ namespace GraphicsLayoutHelper.NodeControl
                 {
                     width = 80;
                 }
-                // A clamped left-edge drag stops the node where the clamped width puts it.
+                // A left-edge drag places the node from the clamped width: it follows the cursor
+                // until the width reaches a limit, then stops.
                 if (leftOrRight == true)
                     Location = new Point(_mouseDownPos.X + pageOffsetX + initialWidth + 16 - width, Location.Y);
 
